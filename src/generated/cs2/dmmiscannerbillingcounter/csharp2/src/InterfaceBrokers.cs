@@ -1,0 +1,17 @@
+using System.Linq.Expressions;
+using Ixvera.Proglibs.Ipc2;
+
+namespace Ixvera.IFace.Dmmiscannerbillingcounter
+{
+	public class InterfaceBrokers : IInterfaceBrokers
+	{
+		public Ixvera.IFace.Dmmi.InterfaceBroker Dmmi { get; }
+		public Ixvera.IFace.Dmmiscannerbillingcounter.InterfaceBroker Dmmiscannerbillingcounter { get; }
+
+		public InterfaceBrokers()
+		{
+			Dmmi = new Dmmi.InterfaceBroker();
+			Dmmiscannerbillingcounter = new InterfaceBroker();
+		}
+	}
+}
