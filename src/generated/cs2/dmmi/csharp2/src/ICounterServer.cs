@@ -1,0 +1,9 @@
+namespace Ixvera.IFace.Dmmi
+{
+	/// <summary>
+	/// The 'CounterServer' interface.
+	/// </summary>
+	public interface ICounterServer
+	{
+	}
+}
