@@ -12,7 +12,7 @@ namespace Ixvera.Proglibs.Ipc2
 {
 	public class Connector
 	{
-		public const int DefaultPort = 47011;
+		private const int DefaultPort = 47011;
 
 		private record Registration(bool AllowRemote, Type Type, object Instance,
 			Func<object, int, ConnectionHandler, IStub> MakeStub, List<string> ReferencedModules);
