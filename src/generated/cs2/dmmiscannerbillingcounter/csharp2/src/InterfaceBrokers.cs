@@ -1,6 +1,3 @@
-using System.Linq.Expressions;
-using Ixvera.Proglibs.Ipc2;
-
 namespace Ixvera.IFace.Dmmiscannerbillingcounter
 {
 	public class InterfaceBrokers : IInterfaceBrokers
