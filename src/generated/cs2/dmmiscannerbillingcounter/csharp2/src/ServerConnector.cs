@@ -56,7 +56,7 @@ namespace Ixvera.IFace.Dmmiscannerbillingcounter
 		{
 			sInstance.SetProtocolChksum("635FE365566625679AFCDDE7CE523959");
 			List<string> referencedModules = new List<string>{"dmmiscannerbillingcounter", "dmmi", "devicecontrol"};
-			sInstance.RegisterServerImpl("DMMISCANNERBILLINGCOUNTER", allowRemote, typeof(IServer), instance,
+			sInstance.RegisterServerImpl(Defines.ModuleName, allowRemote, typeof(IServer), instance,
 				(key, id, ch) =>
 				{
 					return brokers.Dmmiscannerbillingcounter.MakeServerStub(key, id, ch, brokers, instance);
@@ -113,7 +113,7 @@ namespace Ixvera.IFace.Dmmiscannerbillingcounter
 		public static IServer ConnectUsingBrokers(string host, IInterfaceBrokers brokers)
 		{
 			List<string> referencedModules = new List<string>{"dmmiscannerbillingcounter", "dmmi", "devicecontrol"};
-			ConnectionHandler ch = sInstance.ConnectImpl("DMMISCANNERBILLINGCOUNTER", host, referencedModules);
+			ConnectionHandler ch = sInstance.ConnectImpl(Defines.ModuleName, host, referencedModules);
 			ByteStream msg = ch.Allocate(4+1+4);
 			IntMarshaller.Encode(msg.Writer, (int)FunctionID.SERVER__CONNECT, ch);
 			ByteMarshaller.Encode(msg.Writer, (byte)0, ch);
@@ -123,7 +123,7 @@ namespace Ixvera.IFace.Dmmiscannerbillingcounter
 			string remVersion = StringMarshaller.Decode(ret.Reader, ch);
 			ch.Free(ret);
 			Ixvera.Proglibs.Dus.Dus.Assert(remVersion==CLIENT_VERSION, 
-				"Server version differs from client version (" + remVersion + " != 18.0.0)");
+				"Server version differs from client version (" + remVersion + " != " + CLIENT_VERSION + ")");
 			return connection;
 		}
 		#endregion
